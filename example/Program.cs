@@ -3,14 +3,18 @@ using FireFormInterfaces;
 using FireFormPDF.Forms2026;
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Drawing;
 using System.IO;
+using System.Linq;
+using System.Text;
 
 namespace FireFormExample
 {
 	/// <summary>
 	/// What a caller of the library does: validate 1099-B records, print them to PDF files in the
-	/// four layouts, and print them on the printer (the stand-in stubs/printer/lp).
+	/// four layouts, print them on the printer (the stand-in stubs/printer/lp) and, given a
+	/// connection string, store them in SQL Server.
 	/// </summary>
 	public static class Program {
 		public static void Main(string[] args) {
@@ -45,6 +49,63 @@ namespace FireFormExample
 			var parameters = new PrintParameters { PrePrintedOffset = new PointF(18, 9) };
 			new Print_1099B_Copy1_2026_FrVwng().Print(records, parameters);
 			Console.WriteLine($"Print_1099B_Copy1_2026_FrVwng.Print with offset {parameters.PrePrintedOffset}: spool {spool} holds {Directory.GetFiles(spool).Length} file(s)");
+
+			if (args.Length > 0) {
+				Store(args[0], first, second);
+			}
+			else {
+				Console.WriteLine("== Database: skipped (give a connection string to store the records)");
+			}
+		}
+
+		/// <summary>
+		/// Inserts, reloads, updates and deletes the records, and shows a refused insert.
+		/// </summary>
+		static void Store(string connectionString, _1099_B first, _1099_B second) {
+			Console.WriteLine("== Database");
+			using (var connection = new SqlConnection(connectionString)) {
+				var operations = new _1099_B_DatabaseOperations();
+				operations.SetConnection(new ExampleConnection { Connection = connection });
+				// Any reversible function will do for the example; a real caller encrypts.
+				operations.SetEncryptionMethods(q => q == null ? null : Convert.ToBase64String(Encoding.UTF8.GetBytes(new string(q.Reverse().ToArray()))),
+					q => q == null ? null : new string(Encoding.UTF8.GetString(Convert.FromBase64String(q)).Reverse().ToArray()));
+
+				Show("Insert 1, 2", operations.Insert(new List<object> { first, second }));
+				var reloaded = new List<object> { new _1099_B { Id = 1 }, new _1099_B { Id = 2 } };
+				Show("Select 1, 2", operations.Select(reloaded));
+				foreach (_1099_B record in reloaded) {
+					var inserted = record.Id == 1 ? first : second;
+					var differences = typeof(FireFormInterfaces.Forms2026.I_1099_B).GetProperties().Where(q => !Equals(q.GetValue(record), q.GetValue(inserted))).Select(q => q.Name).ToList();
+					Console.WriteLine($"  {Fields(record)}; fields that differ from the inserted record: {(differences.Count == 0 ? "none" : string.Join(", ", differences))}");
+				}
+
+				second.Proceeds_ = 2600.75m;
+				second.Description_property_ = "30 sh ABC Inc";
+				Show("Update 2 (box 1d 2600.75, box 1a '30 sh ABC Inc')", operations.Update(new List<object> { second }));
+				var updated = new _1099_B { Id = 2 };
+				Show("Select 2", operations.Select(new List<object> { updated }));
+				Console.WriteLine($"  {Fields(updated)}");
+
+				Show("Delete 1, 2", operations.Delete(new List<object> { first, second }));
+				var gone = new List<object> { new _1099_B { Id = 1 }, new _1099_B { Id = 2 } };
+				Show("Select 1, 2", operations.Select(gone));
+				foreach (_1099_B record in gone) {
+					Console.WriteLine($"  record {record.Id}: {(record.PAYERS_TIN_ == null && record.Description_property_ == null ? "nothing found" : Fields(record))}");
+				}
+
+				Show("Insert 1", operations.Insert(new List<object> { first }));
+				Show("Insert 1 again", operations.Insert(new List<object> { first }));
+				Show("Delete 1", operations.Delete(new List<object> { first }));
+			}
+		}
+
+		static void Show(string step, DatabaseOperationResult result) {
+			Console.WriteLine($"{step}: Success={result.Success}{(result.Success ? "" : $" Exception={result.Exception.Message}")}");
+		}
+
+		static string Fields(_1099_B record) {
+			var names = new[] { "Id", "PAYERS_TIN_", "RECIPIENTS_TIN_", "RECIPIENTS_combined_name_", "Description_property_", "Date_acquired_", "Date_sold_", "Proceeds_", "Cost_other_basis_", "Short_term_gain_or_loss_", "State_tax_withheld_a_" };
+			return string.Join(", ", names.Select(q => $"{q}={typeof(_1099_B).GetProperty(q).GetValue(record) ?? "(null)"}"));
 		}
 
 		static void WritePdf(IPrint layout, List<object> records, PrintParameters parameters, string path) {
@@ -63,6 +124,11 @@ namespace FireFormExample
 				}
 			}
 			throw new Exception("stubs/printer/lp not found");
+		}
+
+		class ExampleConnection : IDatabaseConnection {
+			public SqlConnection Connection { get; set; }
+			public SqlTransaction Transaction { get; set; }
 		}
 
 		static _1099_B CompleteRecord(long id, string recipientTin, string first, string last, string description, decimal proceeds) {
