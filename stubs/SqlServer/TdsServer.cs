@@ -59,7 +59,7 @@ namespace SqlServerStandIn
 					if (payload == null) break;
 					// A pooled connection asks for a reset with its next request: an open
 					// transaction ends, as it does on SQL Server.
-					if ((status & 0x18) != 0) _database.Rollback(_session);
+					if ((status & 0x08) != 0) _database.Rollback(_session);
 					var reader = new BinaryReader(new MemoryStream(payload), Encoding.Unicode);
 					var writer = new TokenWriter();
 					switch (type) {
