@@ -30,8 +30,6 @@ namespace FireFormInterfaces
 			IsValid = isValid;
 			Text = text;
 		}
-
-		public override string ToString() { return Text; }
 	}
 
 	/// <summary>
