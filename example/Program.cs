@@ -47,8 +47,9 @@ namespace FireFormExample
 			}
 			string spool = Environment.GetEnvironmentVariable("PRINTER_SPOOL");
 			var parameters = new PrintParameters { PrePrintedOffset = new PointF(18, 9) };
+			int spooled = Directory.Exists(spool) ? Directory.GetFiles(spool).Length : 0;
 			new Print_1099B_Copy1_2026_FrVwng().Print(records, parameters);
-			Console.WriteLine($"Print_1099B_Copy1_2026_FrVwng.Print with offset {parameters.PrePrintedOffset}: spool {spool} holds {Directory.GetFiles(spool).Length} file(s)");
+			Console.WriteLine($"Print_1099B_Copy1_2026_FrVwng.Print with offset {parameters.PrePrintedOffset}: {Directory.GetFiles(spool).Length - spooled} new file(s) in the spool {spool}");
 
 			if (args.Length > 0) {
 				Store(args[0], first, second);
