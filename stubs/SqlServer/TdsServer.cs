@@ -37,7 +37,6 @@ namespace SqlServerStandIn
 	class TdsConnection {
 		const byte Prelogin = 0x12, Login = 0x10, Batch = 0x01, Rpc = 0x03, TransactionManager = 0x0E, Attention = 0x06, Reply = 0x04;
 		const ushort DoneMore = 0x01, DoneError = 0x02, DoneCount = 0x10, DoneAttention = 0x20;
-		static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
 		readonly TcpClient _client;
 		readonly NetworkStream _stream;
@@ -151,7 +150,7 @@ namespace SqlServerStandIn
 			int requested = reader.ReadInt32();
 			if (requested >= 512 && requested <= 32767) _packetSize = requested;
 			writer.EnvChange(1, "master", "master");
-			writer.EnvChange(7, Collation, new byte[0]);
+			writer.EnvChange(7, TokenWriter.Collation, new byte[0]);
 			var ack = new TokenWriter();
 			ack.Byte(1);
 			ack.Bytes(new byte[] { 0x74, 0x00, 0x00, 0x04 });
@@ -338,6 +337,8 @@ namespace SqlServerStandIn
 
 	/// <summary>Writes TDS tokens, little-endian.</summary>
 	class TokenWriter {
+		/// <summary>SQL_Latin1_General_CP1_CI_AS, the server's and every text column's collation.</summary>
+		public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 		readonly MemoryStream _data = new MemoryStream();
 
 		public byte[] ToArray() { return _data.ToArray(); }
@@ -403,7 +404,7 @@ namespace SqlServerStandIn
 					case "bit": Byte(0x68); Byte(1); break;
 					case "date": Byte(0x28); break;
 					case "decimal": Byte(0x6A); Byte(DecimalLength(column.Precision)); Byte(column.Precision); Byte(column.Scale); break;
-					default: Byte(0xE7); UShort(column.Length < 0 ? 8000 : column.Length * 2); Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 }); break;
+					default: Byte(0xE7); UShort(column.Length < 0 ? 8000 : column.Length * 2); Bytes(Collation); break;
 				}
 				BVarChar(column.Name);
 			}
