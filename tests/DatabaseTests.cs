@@ -5,6 +5,7 @@ using SqlServerStandIn;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -122,6 +123,26 @@ namespace FireForm.Tests
 			Assert.True(operations.Select(reloaded).Success);
 			AssertSameFields(full, (_1099_B)reloaded[0]);
 			AssertSameFields(empty, (_1099_B)reloaded[1]);
+		}
+
+		[Fact]
+		public void AmountsAndDatesAreStoredTheSameUnderADayFirstDecimalCommaCulture() {
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("fr-FR");
+			try {
+				var operations = Operations();
+				var record = Records.Complete(1001);
+				Assert.True(operations.Insert(new List<object> { record }).Success);
+				record.Date_sold_ = new DateTime(2026, 2, 3);
+				record.Proceeds_ = 7.25m;
+				Assert.True(operations.Update(new List<object> { record }).Success);
+				var reloaded = Fresh(1001);
+				Assert.True(operations.Select(reloaded).Success);
+				AssertSameFields(record, (_1099_B)reloaded[0]);
+			}
+			finally {
+				CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

@@ -8,6 +8,7 @@ using System.Data.SqlClient;
 using System.Data.Common;
 using FireFormInterfaces.Forms2026;
 using System.Data;
+using System.Globalization;
 namespace FireFormData.Forms2026
 {
     [FormType("1099-B")]
@@ -696,8 +697,9 @@ namespace FireFormData.Forms2026
             foreach (var columnName in columnNames)
             {
                 // Columns are added by name only, so each one gets DataColumn's default type of
-                // string. Values assigned later are stored in that column type, and the server
-                // converts them to the type's column types when the parameter is sent.
+                // string. Values assigned later are stored in that column type, amounts and dates
+                // as invariant and ISO text, and the server converts them to the type's column
+                // types when the parameter is sent.
                 table.Columns.Add(columnName);
                 columnNamesHash.Add(columnName);
             }
@@ -852,7 +854,7 @@ namespace FireFormData.Forms2026
                 {
                     if (dataObject.State_tax_withheld_a_ != null)
                     {
-                        dataRow["State_tax_withheld_a_"] = dataObject.State_tax_withheld_a_;
+                        dataRow["State_tax_withheld_a_"] = dataObject.State_tax_withheld_a_.Value.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -869,7 +871,7 @@ namespace FireFormData.Forms2026
                 {
                     if (dataObject.State_tax_withheld_b_ != null)
                     {
-                        dataRow["State_tax_withheld_b_"] = dataObject.State_tax_withheld_b_;
+                        dataRow["State_tax_withheld_b_"] = dataObject.State_tax_withheld_b_.Value.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -889,14 +891,14 @@ namespace FireFormData.Forms2026
 
                 if (columnNamesHash.Contains("Cost_other_basis_"))
                 {
-                    dataRow["Cost_other_basis_"] = dataObject.Cost_other_basis_;
+                    dataRow["Cost_other_basis_"] = dataObject.Cost_other_basis_?.ToString(CultureInfo.InvariantCulture);
                 }
 
                 if (columnNamesHash.Contains("Profit_loss_closed_contracts_"))
                 {
                     if (dataObject.Profit_loss_closed_contracts_ != null)
                     {
-                        dataRow["Profit_loss_closed_contracts_"] = dataObject.Profit_loss_closed_contracts_;
+                        dataRow["Profit_loss_closed_contracts_"] = dataObject.Profit_loss_closed_contracts_.Value.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -908,7 +910,7 @@ namespace FireFormData.Forms2026
                 {
                     if (dataObject.loss_open_contracts_17_ != null)
                     {
-                        dataRow["loss_open_contracts_17_"] = dataObject.loss_open_contracts_17_;
+                        dataRow["loss_open_contracts_17_"] = dataObject.loss_open_contracts_17_.Value.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -920,7 +922,7 @@ namespace FireFormData.Forms2026
                 {
                     if (dataObject.loss_open_contracts_18_ != null)
                     {
-                        dataRow["loss_open_contracts_18_"] = dataObject.loss_open_contracts_18_;
+                        dataRow["loss_open_contracts_18_"] = dataObject.loss_open_contracts_18_.Value.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -930,12 +932,12 @@ namespace FireFormData.Forms2026
 
                 if (columnNamesHash.Contains("Aggregate_profit_loss_contracts_"))
                 {
-                    dataRow["Aggregate_profit_loss_contracts_"] = dataObject.Aggregate_profit_loss_contracts_;
+                    dataRow["Aggregate_profit_loss_contracts_"] = dataObject.Aggregate_profit_loss_contracts_?.ToString(CultureInfo.InvariantCulture);
                 }
 
                 if (columnNamesHash.Contains("Bartering_"))
                 {
-                    dataRow["Bartering_"] = dataObject.Bartering_;
+                    dataRow["Bartering_"] = dataObject.Bartering_?.ToString(CultureInfo.InvariantCulture);
                 }
 
                 if (columnNamesHash.Contains("noncovered_security_"))
@@ -964,14 +966,14 @@ namespace FireFormData.Forms2026
 
                 if (columnNamesHash.Contains("Proceeds_"))
                 {
-                    dataRow["Proceeds_"] = dataObject.Proceeds_;
+                    dataRow["Proceeds_"] = dataObject.Proceeds_?.ToString(CultureInfo.InvariantCulture);
                 }
 
                 if (columnNamesHash.Contains("Date_sold_"))
                 {
                     if (dataObject.Date_sold_ != null)
                     {
-                        dataRow["Date_sold_"] = dataObject.Date_sold_;
+                        dataRow["Date_sold_"] = dataObject.Date_sold_.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -993,7 +995,7 @@ namespace FireFormData.Forms2026
                 {
                     if (dataObject.Date_acquired_ != null)
                     {
-                        dataRow["Date_acquired_"] = dataObject.Date_acquired_;
+                        dataRow["Date_acquired_"] = dataObject.Date_acquired_.Value.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -1010,7 +1012,7 @@ namespace FireFormData.Forms2026
                 {
                     if (dataObject.Accrued_market_discount_ != null)
                     {
-                        dataRow["Accrued_market_discount_"] = dataObject.Accrued_market_discount_;
+                        dataRow["Accrued_market_discount_"] = dataObject.Accrued_market_discount_.Value.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -1020,14 +1022,14 @@ namespace FireFormData.Forms2026
 
                 if (columnNamesHash.Contains("Wash_loss_disallowed_"))
                 {
-                    dataRow["Wash_loss_disallowed_"] = dataObject.Wash_loss_disallowed_;
+                    dataRow["Wash_loss_disallowed_"] = dataObject.Wash_loss_disallowed_?.ToString(CultureInfo.InvariantCulture);
                 }
 
                 if (columnNamesHash.Contains("Federal_tax_withheld_"))
                 {
                     if (dataObject.Federal_tax_withheld_ != null)
                     {
-                        dataRow["Federal_tax_withheld_"] = dataObject.Federal_tax_withheld_;
+                        dataRow["Federal_tax_withheld_"] = dataObject.Federal_tax_withheld_.Value.ToString(CultureInfo.InvariantCulture);
                     }
                     else
                     {
