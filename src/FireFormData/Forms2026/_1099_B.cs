@@ -453,8 +453,8 @@ namespace FireFormData.Forms2026
 			// carry values.
 			ValidateTrue(!Aggregate_profit_loss_contracts_.IsEmpty() && Aggregate_profit_loss_contracts_.IsZero() && (!(!Profit_loss_closed_contracts_.IsEmpty() && !loss_open_contracts_17_.IsEmpty()) || loss_open_contracts_18_.IsEmpty()), "Box 8, 9, and 10 must have value when Box 11 is zero.", nameof(Profit_loss_closed_contracts_), nameof(loss_open_contracts_17_), nameof(loss_open_contracts_18_), nameof(Aggregate_profit_loss_contracts_));
 			// Rule for original returns: with a sale date, no QOF and no box 13, box 1d must be
-			// above zero. Line 395 is the corrected-return version, where zero is allowed and only
-			// blank or negative fails.
+			// above zero. The next rule is the corrected-return version, where zero is allowed and
+			// only blank or negative fails.
 			ValidateTrue(!CORRECTED_.IsTrue() && !Date_sold_.IsEmpty() && !QOF_.IsTrue() && Bartering_.IsEmpty() && (Proceeds_.IsEmpty() || Proceeds_.IsZero() || Proceeds_.IsLessThan(0)), "Box 1d must be greater than zero when Box 1c has a date, Box 3 'Check if proceeds from: QOF' is not True, and Box 13 is blank.", nameof(Date_sold_), nameof(Proceeds_), nameof(QOF_), nameof(Bartering_));
 			ValidateTrue(CORRECTED_.IsTrue() && !Date_sold_.IsEmpty() && !QOF_.IsTrue() && Bartering_.IsEmpty() && (Proceeds_.IsEmpty() || Proceeds_.IsLessThan(0)), "Box 1d must have a value when Box 1c has a date, Box 3 'Check if proceeds from: QOF' is not True, and Box 13 is blank. Zero is accepted.", nameof(Date_sold_), nameof(Proceeds_), nameof(QOF_), nameof(Bartering_));
 			ValidateTrue(Collectibles_.IsTrue() && Proceeds_.IsEmpty(), "Box 1d is required when Box 3 'Check if proceeds from: Collectibles' is True.", nameof(Collectibles_), nameof(Proceeds_));
@@ -462,16 +462,16 @@ namespace FireFormData.Forms2026
 			ValidateTrue(Description_property_.IsEmpty(), "Box 1a Property description is required.", nameof(Description_property_));
 			ValidateTrue(QOF_.IsTrue() && Date_sold_.IsEmpty(), "Box 1c is required when Box 3 'Check if proceeds from: QOF' is True.", nameof(QOF_), nameof(Date_sold_));
 			// Same split between original and corrected returns for box 1e when boxes 5 and 12 are
-			// both checked. Original returns need more than zero, and corrected returns (line 401)
-			// accept zero.
+			// both checked. Original returns need more than zero, and corrected returns (the next
+			// rule) accept zero.
 			ValidateTrue((Cost_other_basis_.IsEmpty() || Cost_other_basis_.IsZero() || Cost_other_basis_.IsLessThan(0)) && noncovered_security_.IsTrue() && basis_reported_toIRS_.IsTrue() && !CORRECTED_.IsTrue(), "A value greater than zero is required in Box 1e when Box 5 and Box 12 are True.", nameof(Cost_other_basis_), nameof(noncovered_security_), nameof(basis_reported_toIRS_));
 			ValidateTrue((Cost_other_basis_.IsEmpty() || Cost_other_basis_.IsLessThan(0)) && noncovered_security_.IsTrue() && basis_reported_toIRS_.IsTrue() && CORRECTED_.IsTrue(), "A value is required in Box 1e when Box 5 and Box 12 are True. Zero is accepted.", nameof(Cost_other_basis_), nameof(noncovered_security_), nameof(basis_reported_toIRS_));
 			// Flags box 11 when it compares above or below boxes 8, 9 and 10. Per the message, it
 			// must equal their total, for example 100 + -30 + 0 = 70.
 			ValidateTrue(Aggregate_profit_loss_contracts_.IsGreaterThan(Profit_loss_closed_contracts_, loss_open_contracts_17_, loss_open_contracts_18_) || Aggregate_profit_loss_contracts_.IsLessThan(Profit_loss_closed_contracts_, loss_open_contracts_17_, loss_open_contracts_18_), "Box 11 must be equal to the total of Boxes 8, 9, and 10.", nameof(Aggregate_profit_loss_contracts_), nameof(Profit_loss_closed_contracts_), nameof(loss_open_contracts_17_), nameof(loss_open_contracts_18_));
 			// Contract boxes 8 to 11 exclude the sale boxes and the Form 8949 checkbox. On
-			// original returns any entry in either group counts. Line 404 is the corrected-return
-			// version, where zero amounts count as unused.
+			// original returns any entry in either group counts. The next rule is the
+			// corrected-return version, where zero amounts count as unused.
 			ValidateTrue(!CORRECTED_.IsTrue() && (!Profit_loss_closed_contracts_.IsEmpty() || !loss_open_contracts_17_.IsEmpty() || !loss_open_contracts_18_.IsEmpty() || !Aggregate_profit_loss_contracts_.IsEmpty()) && (!(Date_acquired_.IsEmpty() && Date_sold_.IsEmpty() && Proceeds_.IsEmpty() && Cost_other_basis_.IsEmpty() && Accrued_market_discount_.IsEmpty() && Wash_loss_disallowed_.IsEmpty() && !Short_term_gain_or_loss_.IsTrue() && !Long_term_gain_or_loss_.IsTrue() && !Ordinary_.IsTrue() && !Collectibles_.IsTrue() && !QOF_.IsTrue() && !noncovered_security_.IsTrue() && !Gross_proceeds_.IsTrue() && !Net_proceeds_.IsTrue() && !loss_not_allowed_1d_.IsTrue() && !basis_reported_toIRS_.IsTrue() && Bartering_.IsEmpty()) || !Applicable_checkbox_.IsEmpty()), "If Boxes 8, 9, 10, and 11 are filled, then Boxes 1b, 1c, 1d, 1e, 1f, 1g, 2, 3, 5, 6, 7, 12, 13 and “Applicable checkbox on Form 8949” should not be used.", nameof(Profit_loss_closed_contracts_), nameof(loss_open_contracts_17_), nameof(loss_open_contracts_18_), nameof(Aggregate_profit_loss_contracts_), nameof(Date_acquired_), nameof(Date_sold_), nameof(Proceeds_), nameof(Cost_other_basis_), nameof(Accrued_market_discount_), nameof(Wash_loss_disallowed_), nameof(Short_term_gain_or_loss_), nameof(Long_term_gain_or_loss_), nameof(Ordinary_), nameof(Collectibles_), nameof(QOF_), nameof(noncovered_security_), nameof(Gross_proceeds_), nameof(Net_proceeds_), nameof(loss_not_allowed_1d_), nameof(basis_reported_toIRS_), nameof(Bartering_), nameof(Applicable_checkbox_));
 			ValidateTrue(CORRECTED_.IsTrue() && (!Profit_loss_closed_contracts_.IsEmpty() && !Profit_loss_closed_contracts_.IsZero() || !loss_open_contracts_17_.IsEmpty() && !loss_open_contracts_17_.IsZero() || !loss_open_contracts_18_.IsEmpty() && !loss_open_contracts_18_.IsZero() || !Aggregate_profit_loss_contracts_.IsEmpty() && !Aggregate_profit_loss_contracts_.IsZero()) && (!(Date_acquired_.IsEmpty() && Date_sold_.IsEmpty() && (Proceeds_.IsEmpty() || Proceeds_.IsZero()) && (Cost_other_basis_.IsEmpty() || Cost_other_basis_.IsZero()) && (Accrued_market_discount_.IsEmpty() || Accrued_market_discount_.IsZero()) && (Wash_loss_disallowed_.IsEmpty() || Wash_loss_disallowed_.IsZero()) && !Short_term_gain_or_loss_.IsTrue() && !Long_term_gain_or_loss_.IsTrue() && !Ordinary_.IsTrue() && !Collectibles_.IsTrue() && !QOF_.IsTrue() && !noncovered_security_.IsTrue() && !Gross_proceeds_.IsTrue() && !Net_proceeds_.IsTrue() && !loss_not_allowed_1d_.IsTrue() && !basis_reported_toIRS_.IsTrue() && (Bartering_.IsEmpty() || Bartering_.IsZero())) || !Applicable_checkbox_.IsEmpty()), "If Boxes 8, 9, 10, and 11 are filled, then Boxes 1b, 1c, 1d, 1e, 1f, 1g, 2, 3, 5, 6, 7, 12, 13 and “Applicable checkbox on Form 8949” should not be used. Zero is accepted in monetary boxes.", nameof(Profit_loss_closed_contracts_), nameof(loss_open_contracts_17_), nameof(loss_open_contracts_18_), nameof(Aggregate_profit_loss_contracts_), nameof(Date_acquired_), nameof(Date_sold_), nameof(Proceeds_), nameof(Cost_other_basis_), nameof(Accrued_market_discount_), nameof(Wash_loss_disallowed_), nameof(Short_term_gain_or_loss_), nameof(Long_term_gain_or_loss_), nameof(Ordinary_), nameof(Collectibles_), nameof(QOF_), nameof(noncovered_security_), nameof(Gross_proceeds_), nameof(Net_proceeds_), nameof(loss_not_allowed_1d_), nameof(basis_reported_toIRS_), nameof(Bartering_), nameof(Applicable_checkbox_));
 			// A state tax amount needs both the state code and the state ID of its own row, a or
@@ -489,7 +489,7 @@ namespace FireFormData.Forms2026
 			ValidateTrue(!CORRECTED_.IsTrue() && !State_name1_.IsEmpty() && !State_name1_.IsValidState(), "Please enter a valid State Code.", nameof(State_name1_));
 			ValidateTrue(!CORRECTED_.IsTrue() && !State_name2_.IsEmpty() && !State_name2_.IsValidState(), "Please enter a valid State Code.", nameof(State_name2_));
 			// Compares only the digits, so account "123456789" matches payer TIN "12-3456789" and
-			// is rejected. Line 414 applies the same rule to the recipient TIN.
+			// is rejected. The next rule applies the same rule to the recipient TIN.
 			ValidateTrue(!Account_number_.IsEmpty() && !PAYERS_TIN_.IsEmpty() && Regex.Replace(Account_number_, @"[^0-9]+", "", RegexOptions.Compiled).IsEqual(Regex.Replace(PAYERS_TIN_, @"[^0-9]+", "", RegexOptions.Compiled)), "Account number cannot be the payer's TIN.", nameof(Account_number_));
 			ValidateTrue(!Account_number_.IsEmpty() && !RECIPIENTS_TIN_.IsEmpty() && Regex.Replace(Account_number_, @"[^0-9]+", "", RegexOptions.Compiled).IsEqual(Regex.Replace(RECIPIENTS_TIN_, @"[^0-9]+", "", RegexOptions.Compiled)), "Account number cannot be the recipient's TIN.", nameof(Account_number_));
 			// Allows letters, digits and - ' . , & throughout, but the first character must be a
@@ -626,8 +626,8 @@ namespace FireFormData.Forms2026
 			//RECIPIENTS_name2_
 			if (this is IFireFormRecipientBusinessName recipientBusinessName) {
 				// Same TIN-shape logic as for the payer. The difference is that a TIN in neither
-				// the SSN nor the EIN pattern (line 526) accepts either both personal names or a
-				// business name.
+				// the SSN nor the EIN pattern (the last rule here) accepts either both personal
+				// names or a business name.
 				ValidateTrue(recipientBusinessName.BusinessName.IsEmpty() && recipient.TinNumber.IsMatch(@"^\d{2}-\d{7}$"), "Recipient's business or entity name is required when TIN type is EIN.", RecipientToField(nameof(IFireFormRecipientBusinessName.BusinessName)));
 				ValidateTrue(recipient.FirstName.IsEmpty() && recipient.TinNumber.IsMatch(@"^\d{3}-\d{2}-\d{4}$"), "Recipient's first name is required if TIN type is SSN.", RecipientToField(nameof(IFireFormRecipient.FirstName)));
 				ValidateTrue(recipient.LastName.IsEmpty() && recipient.TinNumber.IsMatch(@"^\d{3}-\d{2}-\d{4}$"), "Recipient's last name is required if TIN type is SSN.", RecipientToField(nameof(IFireFormRecipient.LastName)));
@@ -682,7 +682,7 @@ namespace FireFormData.Forms2026
 
 			// For countries other than US or CA, the rule allows up to 20 digits, spaces,
 			// parentheses or hyphens, or a "+" followed by up to 19 of them. With a blank country,
-			// both this rule and line 566 apply.
+			// both this rule and the one above apply.
 			ValidateTrue(!recipient.PhoneNumber.IsEmpty() && ((recipient.Country.IsEmpty() || (!recipient.Country.IsEqual(@"US") && !recipient.Country.IsEqual(@"CA"))) && !recipient.PhoneNumber.IsMatch(@"^([+][\d\s\(\)-]{1,19}|[\d\s\(\)-]{1,20})$")), "Please enter a valid phone number.", RecipientToField(nameof(IFireFormRecipient.PhoneNumber)));
 
 			ValidateTrue(!recipient.Email.IsEmpty() && !recipient.Email.IsMatch(@"^(([A-Za-z0-9~!#$%^&*_+{}|?’=/`](\.|-|\+){0,1})+[A-Za-z0-9~!#$%^&*_+{}|?’=/`]|[A-Za-z0-9])\@([A-Za-z0-9])+((-){0,1}[A-Za-z0-9]+)+((\.){1}[A-Za-z0-9]+)+$"), "Please enter a valid email.", RecipientToField(nameof(IFireFormRecipient.Email)));
