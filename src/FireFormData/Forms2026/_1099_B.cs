@@ -355,7 +355,7 @@ namespace FireFormData.Forms2026
 			bool isValid = true;
 			bool isPayerValid = true;
 			bool isRecipientValid = true;
-			var invalidFields = new List<string>() {};
+			var invalidFields = new List<string>();
 			var uniqueErrorValues = new HashSet<string>();
 			// Groups failures by field so that a rule naming several fields produces one entry per
 			// field. Fields with no failure do not appear at all.
@@ -373,7 +373,7 @@ namespace FireFormData.Forms2026
 
 					uniqueErrorValues.Add(item.Message);
 				}
-				string fieldsJoined = string.Join("|", errors);
+				string messagesJoined = string.Join("|", errors);
 
 				if (_payerFields.Contains(invalid.field)) {
 					isPayerValid = false;
@@ -385,15 +385,15 @@ namespace FireFormData.Forms2026
 
 				// Messages are placed inside quotes as they are, so the result is only
 				// JSON-shaped. Readers should treat it as the format this class emits.
-				invalidFields.Add($"\"{invalid.field}\":\"{fieldsJoined}\"");
+				invalidFields.Add($"\"{invalid.field}\":\"{messagesJoined}\"");
 			}
 
 			if (!isPayerValid) {
-				invalidFields.Add($"\"{"isPayerValid"}\":\"false\"");
+				invalidFields.Add("\"isPayerValid\":\"false\"");
 			}
 
 			if (!isRecipientValid) {
-				invalidFields.Add($"\"{"isRecipientValid"}\":\"false\"");
+				invalidFields.Add("\"isRecipientValid\":\"false\"");
 			}
 
 			string form = string.Join("|", uniqueErrorValues);
@@ -405,8 +405,7 @@ namespace FireFormData.Forms2026
 
 			var invalidFieldsSerialized = "{ " + string.Join(", ", invalidFields) + " }";
 
-			var validation = new ValidationResult(Id, isValid, invalidFieldsSerialized);
-			return validation;
+			return new ValidationResult(Id, isValid, invalidFieldsSerialized);
 		}
 
 		void FormValidation() {
@@ -516,15 +515,15 @@ namespace FireFormData.Forms2026
 			ValidateTrue(payer.TinNumber.IsEmpty(), "This field is required.", PayerToField(nameof(IFireFormPayer.TinNumber)));
 
 			//PAYERS_name1_
-			if (this is IFireFormPayerNames payerNamesBusinessName) {
+			if (this is IFireFormPayerNames payerNames) {
 				// TIN shape decides which names are required. "12-3456789" (EIN pattern) needs the
 				// business name, "123-45-6789" (SSN pattern) needs first and last name, and any
 				// other shape needs the business name. This class implements IFireFormPayerNames,
 				// so this branch always applies here.
 				ValidateTrue(payer.Name.IsEmpty() && payer.TinNumber.IsMatch(@"^\d{2}-\d{7}$"), "Payer's business or entity name is required when TIN type is EIN.", PayerToField(nameof(IFireFormPayer.Name)));
 				ValidateTrue(payer.Name.IsEmpty() && !payer.TinNumber.IsMatch(@"^\d{2}-\d{7}$") && !payer.TinNumber.IsMatch(@"^\d{3}-\d{2}-\d{4}$"), "Payer's business or entity name is required.", PayerToField(nameof(IFireFormPayer.Name)));
-				ValidateTrue(payerNamesBusinessName.FirstName.IsEmpty() && payer.TinNumber.IsMatch(@"^\d{3}-\d{2}-\d{4}$"), "Payer's first name is required if TIN type is SSN.", PayerToField(nameof(IFireFormPayerNames.FirstName)));
-				ValidateTrue(payerNamesBusinessName.LastName.IsEmpty() && payer.TinNumber.IsMatch(@"^\d{3}-\d{2}-\d{4}$"), "Payer’s last name is required if TIN type is SSN.", PayerToField(nameof(IFireFormPayerNames.LastName)));
+				ValidateTrue(payerNames.FirstName.IsEmpty() && payer.TinNumber.IsMatch(@"^\d{3}-\d{2}-\d{4}$"), "Payer's first name is required if TIN type is SSN.", PayerToField(nameof(IFireFormPayerNames.FirstName)));
+				ValidateTrue(payerNames.LastName.IsEmpty() && payer.TinNumber.IsMatch(@"^\d{3}-\d{2}-\d{4}$"), "Payer’s last name is required if TIN type is SSN.", PayerToField(nameof(IFireFormPayerNames.LastName)));
 			}
 			else {
 				ValidateTrue(payer.Name.IsEmpty(), "Payer's name is required.", PayerToField(nameof(IFireFormPayer.Name)));
