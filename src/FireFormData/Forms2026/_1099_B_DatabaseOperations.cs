@@ -94,7 +94,6 @@ namespace FireFormData.Forms2026
             return this.ExecuteSql(changeListType(dataItems), query, _connection, _transaction);
 	    }
 
-            var connectionString = _connection.ConnectionString;
             var results = new ConcurrentBag<DatabaseOperationResult>();
             // Chunks are cut from the unfiltered list, so each chunk is filtered on its own. A
             // chunk that holds no I_1099_B still runs with an empty @rows and inserts nothing.
@@ -104,24 +103,23 @@ namespace FireFormData.Forms2026
             // transaction is rolled back.
             foreach (var chunk in chunks)
             {
-                var x = this.ExecuteSql(changeListType(chunk), query, _connection, _transaction);
-                results.Add(x);
+                results.Add(this.ExecuteSql(changeListType(chunk), query, _connection, _transaction));
             }
 
             // The first failure found in the bag is returned. With several failures, which one
             // comes back is not fixed, because ConcurrentBag has no set order.
-            foreach (var x in results)
+            foreach (var result in results)
             {
-                if (!x.Success)
+                if (!result.Success)
                 {
-                    return x;
+                    return result;
                 }
             }
 
             // Every chunk succeeded by this point, so any one of the success results stands for
             // the whole batch.
-            results.TryTake(out var y);
-            return y;
+            results.TryTake(out var success);
+            return success;
         }
 
         /// <summary>
@@ -152,9 +150,8 @@ namespace FireFormData.Forms2026
 
         private List<I_1099_B> changeListType(List<object> objects)
         {
-            var type = typeof(global::FireFormInterfaces.Forms2026.I_1099_B);
-            var output = objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (global::FireFormInterfaces.Forms2026.I_1099_B)q).ToList();
-            return output;
+            var type = typeof(I_1099_B);
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (I_1099_B)q).ToList();
         }
 
         /// <summary>
@@ -163,9 +160,8 @@ namespace FireFormData.Forms2026
         /// </summary>
         public List<object> ExtractOperableItems(List<object> objects)
         {
-            var type = typeof(global::FireFormInterfaces.Forms2026.I_1099_B);
-            var output = objects.Where(q => type.IsAssignableFrom(q.GetType())).ToList();
-            return output;
+            var type = typeof(I_1099_B);
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).ToList();
         }
 
         /// <summary>
@@ -283,9 +279,9 @@ namespace FireFormData.Forms2026
             // This call returns the static cached list, so the server is not queried once per row.
             var columnNames = this.GetTableParameterColumnNames("Forms2026", "1099-B_tbl");
             var columnNamesHash = new HashSet<string>();
-            foreach (var x in columnNames)
+            foreach (var columnName in columnNames)
             {
-                columnNamesHash.Add(x);
+                columnNamesHash.Add(columnName);
             }
 
             dataObject.Id = (long)row["Id"];
@@ -1236,28 +1232,28 @@ namespace FireFormData.Forms2026
             }
             
             var sql = "INSERT INTO [Forms2026].[1099-B] (";
-            var sql1 = ") SELECT ";
+            var selectSql = ") SELECT ";
             // Id is always first in both lists and is copied from @rows, so the items' Ids are the
             // stored Ids. Two items with the same Id are not checked for here.
             sql += "[Id], ";
-	        sql1 += "[Id], ";
+	        selectSql += "[Id], ";
 
             if (columnNamesHash.Contains("VOID_"))
             {
                 sql += "[VOID_], ";
-                sql1 += "[VOID_], ";
+                selectSql += "[VOID_], ";
             }
 
             if (columnNamesHash.Contains("CORRECTED_"))
             {
                 sql += "[CORRECTED_], ";
-                sql1 += "[CORRECTED_], ";
+                selectSql += "[CORRECTED_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_city_"))
             {
                 sql += "[PAYERS_city_], ";
-                sql1 += "[PAYERS_city_], ";
+                selectSql += "[PAYERS_city_], ";
             }
 
             // The "_enc" column is listed only together with the plain TIN column, matching the
@@ -1265,376 +1261,375 @@ namespace FireFormData.Forms2026
             if (columnNamesHash.Contains("PAYERS_TIN_"))
             {
                 sql += "[PAYERS_TIN_], ";
-                sql1 += "[PAYERS_TIN_], ";
+                selectSql += "[PAYERS_TIN_], ";
                 sql += "[PAYERS_TIN__enc], ";
-                sql1 += "[PAYERS_TIN__enc], ";
+                selectSql += "[PAYERS_TIN__enc], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_TIN_"))
             {
                 sql += "[RECIPIENTS_TIN_], ";
-                sql1 += "[RECIPIENTS_TIN_], ";
+                selectSql += "[RECIPIENTS_TIN_], ";
                 sql += "[RECIPIENTS_TIN__enc], ";
-                sql1 += "[RECIPIENTS_TIN__enc], ";
+                selectSql += "[RECIPIENTS_TIN__enc], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_name1_"))
             {
                 sql += "[RECIPIENTS_name1_], ";
-                sql1 += "[RECIPIENTS_name1_], ";
+                selectSql += "[RECIPIENTS_name1_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_name2_"))
             {
                 sql += "[RECIPIENTS_name2_], ";
-                sql1 += "[RECIPIENTS_name2_], ";
+                selectSql += "[RECIPIENTS_name2_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_address1_"))
             {
                 sql += "[RECIPIENTS_address1_], ";
-                sql1 += "[RECIPIENTS_address1_], ";
+                selectSql += "[RECIPIENTS_address1_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_address2_"))
             {
                 sql += "[RECIPIENTS_address2_], ";
-                sql1 += "[RECIPIENTS_address2_], ";
+                selectSql += "[RECIPIENTS_address2_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_city_"))
             {
                 sql += "[RECIPIENTS_city_], ";
-                sql1 += "[RECIPIENTS_city_], ";
+                selectSql += "[RECIPIENTS_city_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_state_"))
             {
                 sql += "[RECIPIENTS_state_], ";
-                sql1 += "[RECIPIENTS_state_], ";
+                selectSql += "[RECIPIENTS_state_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_country_"))
             {
                 sql += "[RECIPIENTS_country_], ";
-                sql1 += "[RECIPIENTS_country_], ";
+                selectSql += "[RECIPIENTS_country_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_ZIP_"))
             {
                 sql += "[RECIPIENTS_ZIP_], ";
-                sql1 += "[RECIPIENTS_ZIP_], ";
+                selectSql += "[RECIPIENTS_ZIP_], ";
             }
 
             if (columnNamesHash.Contains("FATCA_filiing_requirement_"))
             {
                 sql += "[FATCA_filiing_requirement_], ";
-                sql1 += "[FATCA_filiing_requirement_], ";
+                selectSql += "[FATCA_filiing_requirement_], ";
             }
 
             if (columnNamesHash.Contains("_2nd_TIN_not_"))
             {
                 sql += "[_2nd_TIN_not_], ";
-                sql1 += "[_2nd_TIN_not_], ";
+                selectSql += "[_2nd_TIN_not_], ";
             }
 
             if (columnNamesHash.Contains("State_identification_a_"))
             {
                 sql += "[State_identification_a_], ";
-                sql1 += "[State_identification_a_], ";
+                selectSql += "[State_identification_a_], ";
             }
 
             if (columnNamesHash.Contains("State_tax_withheld_a_"))
             {
                 sql += "[State_tax_withheld_a_], ";
-                sql1 += "[State_tax_withheld_a_], ";
+                selectSql += "[State_tax_withheld_a_], ";
             }
 
             if (columnNamesHash.Contains("State_identification_b_"))
             {
                 sql += "[State_identification_b_], ";
-                sql1 += "[State_identification_b_], ";
+                selectSql += "[State_identification_b_], ";
             }
 
             if (columnNamesHash.Contains("State_tax_withheld_b_"))
             {
                 sql += "[State_tax_withheld_b_], ";
-                sql1 += "[State_tax_withheld_b_], ";
+                selectSql += "[State_tax_withheld_b_], ";
             }
 
             if (columnNamesHash.Contains("Account_number_"))
             {
                 sql += "[Account_number_], ";
-                sql1 += "[Account_number_], ";
+                selectSql += "[Account_number_], ";
             }
 
             if (columnNamesHash.Contains("CUSIP_number_"))
             {
                 sql += "[CUSIP_number_], ";
-                sql1 += "[CUSIP_number_], ";
+                selectSql += "[CUSIP_number_], ";
             }
 
             if (columnNamesHash.Contains("Cost_other_basis_"))
             {
                 sql += "[Cost_other_basis_], ";
-                sql1 += "[Cost_other_basis_], ";
+                selectSql += "[Cost_other_basis_], ";
             }
 
             if (columnNamesHash.Contains("Profit_loss_closed_contracts_"))
             {
                 sql += "[Profit_loss_closed_contracts_], ";
-                sql1 += "[Profit_loss_closed_contracts_], ";
+                selectSql += "[Profit_loss_closed_contracts_], ";
             }
 
             if (columnNamesHash.Contains("loss_open_contracts_17_"))
             {
                 sql += "[loss_open_contracts_17_], ";
-                sql1 += "[loss_open_contracts_17_], ";
+                selectSql += "[loss_open_contracts_17_], ";
             }
 
             if (columnNamesHash.Contains("loss_open_contracts_18_"))
             {
                 sql += "[loss_open_contracts_18_], ";
-                sql1 += "[loss_open_contracts_18_], ";
+                selectSql += "[loss_open_contracts_18_], ";
             }
 
             if (columnNamesHash.Contains("Aggregate_profit_loss_contracts_"))
             {
                 sql += "[Aggregate_profit_loss_contracts_], ";
-                sql1 += "[Aggregate_profit_loss_contracts_], ";
+                selectSql += "[Aggregate_profit_loss_contracts_], ";
             }
 
             if (columnNamesHash.Contains("Bartering_"))
             {
                 sql += "[Bartering_], ";
-                sql1 += "[Bartering_], ";
+                selectSql += "[Bartering_], ";
             }
 
             if (columnNamesHash.Contains("noncovered_security_"))
             {
                 sql += "[noncovered_security_], ";
-                sql1 += "[noncovered_security_], ";
+                selectSql += "[noncovered_security_], ";
             }
 
             if (columnNamesHash.Contains("loss_not_allowed_1d_"))
             {
                 sql += "[loss_not_allowed_1d_], ";
-                sql1 += "[loss_not_allowed_1d_], ";
+                selectSql += "[loss_not_allowed_1d_], ";
             }
 
             if (columnNamesHash.Contains("Proceeds_"))
             {
                 sql += "[Proceeds_], ";
-                sql1 += "[Proceeds_], ";
+                selectSql += "[Proceeds_], ";
             }
 
             if (columnNamesHash.Contains("Date_sold_"))
             {
                 sql += "[Date_sold_], ";
-                sql1 += "[Date_sold_], ";
+                selectSql += "[Date_sold_], ";
             }
 
             if (columnNamesHash.Contains("State_name2_"))
             {
                 sql += "[State_name2_], ";
-                sql1 += "[State_name2_], ";
+                selectSql += "[State_name2_], ";
             }
 
             if (columnNamesHash.Contains("State_name1_"))
             {
                 sql += "[State_name1_], ";
-                sql1 += "[State_name1_], ";
+                selectSql += "[State_name1_], ";
             }
 
             if (columnNamesHash.Contains("Date_acquired_"))
             {
                 sql += "[Date_acquired_], ";
-                sql1 += "[Date_acquired_], ";
+                selectSql += "[Date_acquired_], ";
             }
 
             if (columnNamesHash.Contains("Description_property_"))
             {
                 sql += "[Description_property_], ";
-                sql1 += "[Description_property_], ";
+                selectSql += "[Description_property_], ";
             }
 
             if (columnNamesHash.Contains("Accrued_market_discount_"))
             {
                 sql += "[Accrued_market_discount_], ";
-                sql1 += "[Accrued_market_discount_], ";
+                selectSql += "[Accrued_market_discount_], ";
             }
 
             if (columnNamesHash.Contains("Wash_loss_disallowed_"))
             {
                 sql += "[Wash_loss_disallowed_], ";
-                sql1 += "[Wash_loss_disallowed_], ";
+                selectSql += "[Wash_loss_disallowed_], ";
             }
 
             if (columnNamesHash.Contains("Federal_tax_withheld_"))
             {
                 sql += "[Federal_tax_withheld_], ";
-                sql1 += "[Federal_tax_withheld_], ";
+                selectSql += "[Federal_tax_withheld_], ";
             }
 
             if (columnNamesHash.Contains("QOF_"))
             {
                 sql += "[QOF_], ";
-                sql1 += "[QOF_], ";
+                selectSql += "[QOF_], ";
             }
 
             if (columnNamesHash.Contains("Collectibles_"))
             {
                 sql += "[Collectibles_], ";
-                sql1 += "[Collectibles_], ";
+                selectSql += "[Collectibles_], ";
             }
 
             if (columnNamesHash.Contains("Applicable_checkbox_"))
             {
                 sql += "[Applicable_checkbox_], ";
-                sql1 += "[Applicable_checkbox_], ";
+                selectSql += "[Applicable_checkbox_], ";
             }
 
             if (columnNamesHash.Contains("basis_reported_toIRS_"))
             {
                 sql += "[basis_reported_toIRS_], ";
-                sql1 += "[basis_reported_toIRS_], ";
+                selectSql += "[basis_reported_toIRS_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_name1_"))
             {
                 sql += "[PAYERS_name1_], ";
-                sql1 += "[PAYERS_name1_], ";
+                selectSql += "[PAYERS_name1_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_state_"))
             {
                 sql += "[PAYERS_state_], ";
-                sql1 += "[PAYERS_state_], ";
+                selectSql += "[PAYERS_state_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_country_"))
             {
                 sql += "[PAYERS_country_], ";
-                sql1 += "[PAYERS_country_], ";
+                selectSql += "[PAYERS_country_], ";
             }
 
             if (columnNamesHash.Contains("Short_term_gain_or_loss_"))
             {
                 sql += "[Short_term_gain_or_loss_], ";
-                sql1 += "[Short_term_gain_or_loss_], ";
+                selectSql += "[Short_term_gain_or_loss_], ";
             }
 
             if (columnNamesHash.Contains("Long_term_gain_or_loss_"))
             {
                 sql += "[Long_term_gain_or_loss_], ";
-                sql1 += "[Long_term_gain_or_loss_], ";
+                selectSql += "[Long_term_gain_or_loss_], ";
             }
 
             if (columnNamesHash.Contains("Ordinary_"))
             {
                 sql += "[Ordinary_], ";
-                sql1 += "[Ordinary_], ";
+                selectSql += "[Ordinary_], ";
             }
 
             if (columnNamesHash.Contains("Gross_proceeds_"))
             {
                 sql += "[Gross_proceeds_], ";
-                sql1 += "[Gross_proceeds_], ";
+                selectSql += "[Gross_proceeds_], ";
             }
 
             if (columnNamesHash.Contains("Net_proceeds_"))
             {
                 sql += "[Net_proceeds_], ";
-                sql1 += "[Net_proceeds_], ";
+                selectSql += "[Net_proceeds_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_phone_"))
             {
                 sql += "[PAYERS_phone_], ";
-                sql1 += "[PAYERS_phone_], ";
+                selectSql += "[PAYERS_phone_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_email_"))
             {
                 sql += "[PAYERS_email_], ";
-                sql1 += "[PAYERS_email_], ";
+                selectSql += "[PAYERS_email_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_phone_"))
             {
                 sql += "[RECIPIENTS_phone_], ";
-                sql1 += "[RECIPIENTS_phone_], ";
+                selectSql += "[RECIPIENTS_phone_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_email_"))
             {
                 sql += "[RECIPIENTS_email_], ";
-                sql1 += "[RECIPIENTS_email_], ";
+                selectSql += "[RECIPIENTS_email_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_zip_"))
             {
                 sql += "[PAYERS_zip_], ";
-                sql1 += "[PAYERS_zip_], ";
+                selectSql += "[PAYERS_zip_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_firstname_"))
             {
                 sql += "[PAYERS_firstname_], ";
-                sql1 += "[PAYERS_firstname_], ";
+                selectSql += "[PAYERS_firstname_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_businessname_"))
             {
                 sql += "[RECIPIENTS_businessname_], ";
-                sql1 += "[RECIPIENTS_businessname_], ";
+                selectSql += "[RECIPIENTS_businessname_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_middle_"))
             {
                 sql += "[RECIPIENTS_middle_], ";
-                sql1 += "[RECIPIENTS_middle_], ";
+                selectSql += "[RECIPIENTS_middle_], ";
             }
 
             if (columnNamesHash.Contains("RECIPIENTS_suffix_"))
             {
                 sql += "[RECIPIENTS_suffix_], ";
-                sql1 += "[RECIPIENTS_suffix_], ";
+                selectSql += "[RECIPIENTS_suffix_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_lastname_"))
             {
                 sql += "[PAYERS_lastname_], ";
-                sql1 += "[PAYERS_lastname_], ";
+                selectSql += "[PAYERS_lastname_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_contact_name_"))
             {
                 sql += "[PAYERS_contact_name_], ";
-                sql1 += "[PAYERS_contact_name_], ";
+                selectSql += "[PAYERS_contact_name_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_address1_"))
             {
                 sql += "[PAYERS_address1_], ";
-                sql1 += "[PAYERS_address1_], ";
+                selectSql += "[PAYERS_address1_], ";
             }
 
             if (columnNamesHash.Contains("PAYERS_address2_"))
             {
                 sql += "[PAYERS_address2_], ";
-                sql1 += "[PAYERS_address2_], ";
+                selectSql += "[PAYERS_address2_], ";
             }
 
             // Each entry ends in ", ", so the last two characters are cut off. For example,
             // "INSERT INTO [Forms2026].[1099-B] ([Id], [VOID_], " becomes "... ([Id], [VOID_]". Id
             // is always listed, so there is always something left to trim.
             sql = sql.Substring(0, sql.Length - 2);
-            sql1 = sql1.Substring(0, sql1.Length - 2);
+            selectSql = selectSql.Substring(0, selectSql.Length - 2);
             // The result is a single statement, ") SELECT ..." followed by " FROM @rows". It reads
             // from the table-valued parameter rather than from a list of values.
-            var output = sql + sql1 + " FROM @rows";
-            return output;
+            return sql + selectSql + " FROM @rows";
         }
 
         private string GetUpdateSql()
@@ -1647,10 +1642,10 @@ namespace FireFormData.Forms2026
             }
             
             var sql = "UPDATE a SET ";
-            var sql1 = " FROM [Forms2026].[1099-B] a INNER JOIN @rows b ";
+            var fromSql = " FROM [Forms2026].[1099-B] a INNER JOIN @rows b ";
             // The inner join limits the update to Ids present in both tables. Items with no stored
             // row change nothing.
-            var sql2 = "ON a.[Id] = b.Id";
+            var onSql = "ON a.[Id] = b.Id";
             if (columnNamesHash.Contains("VOID_"))
             {
                 sql += "a.[VOID_] = b.[VOID_], ";
@@ -1972,8 +1967,7 @@ namespace FireFormData.Forms2026
 
             // Cuts off the trailing ", " of the last assignment before the FROM clause is added.
             sql = sql.Substring(0, sql.Length - 2);
-            var value = sql + sql1 + sql2;
-            return value;
+            return sql + fromSql + onSql;
         }
 
         private string GetSelectSql()
@@ -1986,8 +1980,8 @@ namespace FireFormData.Forms2026
             }
             
             var sql = "SELECT a.[Id], ";
-            var sql1 = " FROM [Forms2026].[1099-B] a INNER JOIN @rows b ";
-            var sql2 = "ON a.[Id] = b.Id";
+            var fromSql = " FROM [Forms2026].[1099-B] a INNER JOIN @rows b ";
+            var onSql = "ON a.[Id] = b.Id";
             if (columnNamesHash.Contains("VOID_"))
             {
                 sql += "a.[VOID_], ";
@@ -2310,8 +2304,7 @@ namespace FireFormData.Forms2026
             // Cuts off the trailing ", " so that the FROM clause follows the last column directly.
             // Id is always listed, so the list is never empty.
             sql = sql.Substring(0, sql.Length - 2);
-            var value = sql + sql1 + sql2;
-            return value;
+            return sql + fromSql + onSql;
         }
 
         /// <summary>
@@ -2321,10 +2314,9 @@ namespace FireFormData.Forms2026
         private string GetDeleteSql()
         {
             var sql = "DELETE a ";
-            var sql1 = "FROM [Forms2026].[1099-B] a INNER JOIN @rows b ";
-            var sql2 = "ON a.[Id] = b.Id";
-            var value = sql + sql1 + sql2;
-            return value;
+            var fromSql = "FROM [Forms2026].[1099-B] a INNER JOIN @rows b ";
+            var onSql = "ON a.[Id] = b.Id";
+            return sql + fromSql + onSql;
         }
 
 
