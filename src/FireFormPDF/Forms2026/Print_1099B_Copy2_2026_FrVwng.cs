@@ -31,10 +31,7 @@ namespace FireFormPDF.Forms2026
         {
             Type type = typeof(FireFormInterfaces.Forms2026.I_1099_B);
 
-            List<FireFormInterfaces.Forms2026.I_1099_B> forms =
-                objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2026.I_1099_B)q).ToList();
-
-            return forms;
+            return objects.Where(q => type.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2026.I_1099_B)q).ToList();
         }
 
         public System.IO.Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -132,9 +129,9 @@ namespace FireFormPDF.Forms2026
 
                     for (int i = 1; i <= numberOfFormsPerPage; i++)
                     {
-                        foreach (var data2 in item)
+                        foreach (var field in item)
                         {
-                            FieldData clone = data2.Clone();
+                            FieldData clone = field.Clone();
                             if (clone.Name.Contains("#"))
                             {
                                 clone.Name = clone.Name + i.ToString();
@@ -161,9 +158,9 @@ namespace FireFormPDF.Forms2026
 
                 foreach (var item in data)
                 {
-                    foreach (var data2 in item)
+                    foreach (var field in item)
                     {
-                        FieldData clone = data2.Clone();
+                        FieldData clone = field.Clone();
                         if (clone.Name.Contains("#"))
                         {
                             clone.Name = clone.Name + formNo.ToString();
@@ -176,8 +173,8 @@ namespace FireFormPDF.Forms2026
                     {
                         // Default fields are taken for this slot only when their names end in its
                         // number.
-                        var dd = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
-                        fieldData.AddRange(dd);
+                        var slotDefaults = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
+                        fieldData.AddRange(slotDefaults);
                     }
 
                     if (formNo >= numberOfFormsPerPage)
